@@ -15,6 +15,9 @@ namespace Biometric_Service_Application
         {
             Console.WriteLine("\nTesting Connection of All Biometrics");
             Test_Connection_All();
+            Retrieve_Logs();
+            Retrive_Sorted_Logs();
+            Retreive_Biometetric_User();
             System.Console.ReadKey();
 
         }
@@ -165,7 +168,7 @@ namespace Biometric_Service_Application
                         if (bio_01 == bio_02)
                             continue;
 
-                        if (all_device_list[bio_02].Contains(all_device_list[bio_01][user_01]) == false)
+                        if (all_device_list[bio_02].Exists(usr => usr.user_number == all_device_list[bio_01][user_01].user_number) == false)
                         {
                             all_device_list[bio_01][user_01].lst_dev_com.Add(lst_my_device[bio_02]);
                             new_user = true;
