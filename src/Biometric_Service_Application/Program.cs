@@ -42,6 +42,7 @@ namespace Biometric_Service_Application
                     Console.WriteLine("Error Occured!");
                     break;
                 }
+                db.Set_Transferred_Logs(this_log.logs_id.ToString());
 
                 if (row_counter > 0)
                     Console.SetCursorPosition(0, Console.CursorTop - 1);
@@ -60,6 +61,7 @@ namespace Biometric_Service_Application
             List<List<string>> bio_logs_array = RetrieveLogs();
             db.Logs_Action("Retrieved Logs from the Biometrics");
             int total_rows = bio_logs_array.Count();
+            int saved_rows = total_rows;
 
             double total = total_rows;
             Console.WriteLine("Logs from Biometric Successfuly Retrieved.");
@@ -71,12 +73,30 @@ namespace Biometric_Service_Application
                 if (returnVal == false)
                 {
                     Console.WriteLine("Error Occured at record Number " + i + ".");
+                    saved_rows = i;
                     break;
                 }
 
                 if (i > 0)
                     Console.SetCursorPosition(0, Console.CursorTop - 1);
                 Console.WriteLine("Saving Logs to the Database... " + (int)(((double)(i + 1) / total) * 100) + "%");
+            }
+
+            zkemkeeper.CZKEM axCZKEM1 = new zkemkeeper.CZKEM();
+            foreach (Bio_Communication this_device in db.Retrieve_Devices())
+            {
+                string device_id = this_device.device_id.ToString();
+                int read_rows = bio_logs_array.Count(log => log[5] == device_id), log_count = 0;
+                if (read_rows == 0 || bio_logs_array.Skip(saved_rows).Any(log => log[5] == device_id) || axCZKEM1.Connect_Net(this_device.device_ip, this_device.device_port) == false)
+                    continue;
+
+                axCZKEM1.EnableDevice(1, false);
+                if (axCZKEM1.GetDeviceStatus(1, 6, ref log_count) && log_count == read_rows && axCZKEM1.ClearGLog(1))
+                {
+                    axCZKEM1.RefreshData(1);//the data in the device should be refreshed
+                }
+                axCZKEM1.EnableDevice(1, true);
+                axCZKEM1.Disconnect();
             }
 
             db.Logs_Action("Saved Logs from Biometrics to the Database");
@@ -127,11 +147,6 @@ namespace Biometric_Service_Application
                         bio_logs_array.Add(this_log);
 
 
-                    }
-
-                    if (axCZKEM1.ClearGLog(1))
-                    {
-                        axCZKEM1.RefreshData(1);//the data in the device should be refreshed
                     }
                 }
 

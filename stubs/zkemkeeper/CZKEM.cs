@@ -49,9 +49,9 @@ namespace zkemkeeper
 
         public bool GetDeviceStatus(int dwMachineNumber, int dwStatus, ref int dwValue)
         {
-            if (device_file == null || dwStatus != 2)
+            if (device_file == null || (dwStatus != 2 && dwStatus != 6))
                 return false;
-            dwValue = Lines("U").Count;
+            dwValue = Lines(dwStatus == 2 ? "U" : "L").Count;
             return true;
         }
 

@@ -100,8 +100,6 @@ namespace Biometric_Service_Application.Class
 
             foreach (System.Data.DataRow rw in dt.Rows)
             {
-                str_logs_filterer += row_ctr > 0 ? " or id = " + rw["id"].ToString() : rw["id"].ToString();
-
                 if (previous_user == rw["user_number"].ToString())
                 {
                     DateTime date_time_compare = DateTime.Parse(rw["date_time"].ToString());
@@ -123,6 +121,8 @@ namespace Biometric_Service_Application.Class
                         previous_user = rw["user_number"].ToString();
                         previous_time = date_time_compare;
                     }
+                    else
+                        str_logs_filterer += str_logs_filterer != "" ? " or id = " + rw["id"].ToString() : rw["id"].ToString();
 
                 }
                 else
