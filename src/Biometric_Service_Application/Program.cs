@@ -127,15 +127,12 @@ namespace Biometric_Service_Application
                 int idwSecond = 0;
                 int idwWorkcode = 0;
 
-                int iGLCount = 0;
-
                 axCZKEM1.EnableDevice(1, false);
                 if (axCZKEM1.ReadGeneralLogData(1))
                 {
                     while (axCZKEM1.SSR_GetGeneralLogData(1, out sdwEnrollNumber, out idwVerifyMode, out idwInOutMode, out idwYear, out idwMonth, out idwDay, out idwHour, out idwMinute, out idwSecond, ref idwWorkcode))//get records from the memory
                     {
                         List<string> this_log = new List<string>();
-                        iGLCount++;
 
                         this_log.Add(sdwEnrollNumber);
                         this_log.Add(idwVerifyMode.ToString());

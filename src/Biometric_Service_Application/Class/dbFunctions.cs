@@ -32,7 +32,6 @@ namespace Biometric_Service_Application.Class
             string sql = "SELECT * FROM biometric_access_devices";
             OdbcCommand dbCommand = new OdbcCommand(sql);
             System.Data.DataTable dt = dbConnection.DAL_RetrieveData(dbCommand);
-            int total = dt.Rows.Count;
 
             foreach (System.Data.DataRow rw in dt.Rows)
             {
@@ -88,12 +87,10 @@ namespace Biometric_Service_Application.Class
         {
             List<Bio_Logs_Info> lst_filtered_logs = new List<Bio_Logs_Info>();
             string str_logs_filterer = "";
-            int row_ctr = 0;
 
             string sql = "SELECT * FROM biometric_access_logs_complete WHERE transferred = 0 ORDER BY user_number, date_time ASC";
             OdbcCommand dbCommand = new OdbcCommand(sql);
             System.Data.DataTable dt = dbConnection.DAL_RetrieveData(dbCommand);
-            int total = dt.Rows.Count;
 
             string previous_user = "";
             DateTime previous_time = new DateTime();
@@ -141,8 +138,6 @@ namespace Biometric_Service_Application.Class
                     previous_user = rw["user_number"].ToString();
                     previous_time = DateTime.Parse(rw["date_time"].ToString());
                 }
-
-                row_ctr++;
             }
 
             Set_Transferred_Logs(str_logs_filterer);
