@@ -18,7 +18,7 @@ namespace Biometric_Service_Application
             Retrieve_Logs();
             Retrive_Sorted_Logs();
             Retreive_Biometetric_User();
-            System.Console.ReadKey();
+            Console.ReadKey();
 
         }
 
@@ -46,7 +46,7 @@ namespace Biometric_Service_Application
 
                 if (row_counter > 0)
                     Console.SetCursorPosition(0, Console.CursorTop - 1);
-                Console.WriteLine("Saving Sorted Logs to the Database... " + (int)(((double)(row_counter + 1) / total) * 100) + "%");
+                Console.WriteLine("Saving Sorted Logs to the Database... " + (int)(((row_counter + 1) / total) * 100) + "%");
                 ++row_counter;
             }
 
@@ -79,7 +79,7 @@ namespace Biometric_Service_Application
 
                 if (i > 0)
                     Console.SetCursorPosition(0, Console.CursorTop - 1);
-                Console.WriteLine("Saving Logs to the Database... " + (int)(((double)(i + 1) / total) * 100) + "%");
+                Console.WriteLine("Saving Logs to the Database... " + (int)(((i + 1) / total) * 100) + "%");
             }
 
             zkemkeeper.CZKEM axCZKEM1 = new zkemkeeper.CZKEM();
@@ -274,7 +274,7 @@ namespace Biometric_Service_Application
 
                     if (ctr_rows > 0)
                         Console.SetCursorPosition(0, Console.CursorTop - 1);
-                    Console.WriteLine("Retrieving User Data... " + (int)(((double)(ctr_rows + 1) / ilastrecordnumber) * 100) + "%");
+                    Console.WriteLine("Retrieving User Data... " + (int)(((ctr_rows + 1) / ilastrecordnumber) * 100) + "%");
                     ctr_rows++;
                     lst_bio_user.Add(this_user);
                 }
@@ -287,7 +287,7 @@ namespace Biometric_Service_Application
 
         private static void Test_Connection_All()
         {
-            Biometric_Service_Application.Class.dbFunctions db = new Biometric_Service_Application.Class.dbFunctions();
+            dbFunctions db = new dbFunctions();
 
             List<Bio_Communication> lst_bio = db.Retrieve_Devices();
 
