@@ -207,8 +207,8 @@ namespace Biometric_Service_Application
 
             if (axCZKEM1.Connect_Net(this_biometric.device_ip, this_biometric.device_port) == true)
             {
-                int ilastrecordnumber = 0;
-                axCZKEM1.GetDeviceStatus(1, 2, ref ilastrecordnumber);
+                int total_users = 0;
+                axCZKEM1.GetDeviceStatus(1, 2, ref total_users);
 
                 string tmpData = "";
                 string sdwEnrollNumber = "";
@@ -217,7 +217,7 @@ namespace Biometric_Service_Application
                 int Privilege = 0;
                 bool Enabled = false;
                 int flag = 0;
-                string tmpStr = "";
+                string Name = "";
                 int length = 0;
                 string fingerTmpData = "";
                 int fingerLength = 0;
@@ -227,10 +227,10 @@ namespace Biometric_Service_Application
                 axCZKEM1.ReadAllUserID(1);//read all the user information to the memory
 
                 double ctr_rows = 0;
-                while (axCZKEM1.SSR_GetAllUserInfo(1, out sdwEnrollNumber, out tmpStr, out Password, out Privilege, out Enabled))//get all the users' information from the memory
+                while (axCZKEM1.SSR_GetAllUserInfo(1, out sdwEnrollNumber, out Name, out Password, out Privilege, out Enabled))//get all the users' information from the memory
                 {
                     Bio_User_Info this_user = new Bio_User_Info();
-                    this_user.user_number = sdwEnrollNumber; this_user.full_name = tmpStr; this_user.password = Password; this_user.privilege = Privilege; this_user.user_enabled = Enabled;
+                    this_user.user_number = sdwEnrollNumber; this_user.full_name = Name; this_user.password = Password; this_user.privilege = Privilege; this_user.user_enabled = Enabled;
 
                     success = axCZKEM1.GetUserFaceStr(1, sdwEnrollNumber, face_index, ref tmpData, ref length);
                     if (success == true)
@@ -274,7 +274,7 @@ namespace Biometric_Service_Application
 
                     if (ctr_rows > 0)
                         Console.SetCursorPosition(0, Console.CursorTop - 1);
-                    Console.WriteLine("Retrieving User Data... " + (int)(((ctr_rows + 1) / ilastrecordnumber) * 100) + "%");
+                    Console.WriteLine("Retrieving User Data... " + (int)(((ctr_rows + 1) / total_users) * 100) + "%");
                     ctr_rows++;
                     lst_bio_user.Add(this_user);
                 }
